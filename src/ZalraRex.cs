@@ -131,8 +131,8 @@ namespace ZalraRex
         }
 
         /// <summary>
-        /// Runs while the panel is marked busy. When the panel writes FALSE, a "&lt;protocol&gt;
-        /// CANCEL" line is sent before the registry values are cleared.
+        /// Runs while the panel is marked busy. When the panel writes FALSE, the registry values are
+        /// cleared first, then a "&lt;protocol&gt; CANCEL" line is left for the host.
         /// </summary>
         private void RegReadTimer_Tick(object sender, EventArgs e)
         {
@@ -142,10 +142,10 @@ namespace ZalraRex
                 RegReadTimer.Stop();
                 ICheckTimeout = 0;
 
+                RegistryFree();
+
                 RegistryKey obj2 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\OUTPUT", true);
                 obj2.SetValue("SerialWriteToHWLine", SProtocolName+" CANCEL");
-
-                RegistryFree();
                 PPReadTimer.Start();
             }
             else

@@ -144,6 +144,23 @@ public class ZalraRexTests : IDisposable
     }
 
     [Fact]
+    public void PanelAnswerLeavesCancelLineForTheHost()
+    {
+        Polling();
+        Registry.SetValue(Input, "SProtocolName", "PROTOCOL_OFFLINE");
+        Registry.SetValue(Input, "SProtData", "INIT");
+        Tick("PPReadTimer");
+        Registry.SetValue(Panel, "IsCSCPP", "FALSE");
+        Tick("RegReadTimer");
+
+        Assert.Equal("PROTOCOL_OFFLINE CANCEL", Registry.GetValue(Output, "SerialWriteToHWLine", null));
+        Assert.Equal("", Registry.GetValue(Input, "SProtocolName", null));
+        Assert.Equal("", Registry.GetValue(Input, "SProtData", null));
+        Assert.False(Running("RegReadTimer"));
+        Assert.True(Running("PPReadTimer"));
+    }
+
+    [Fact]
     public void BusyPanelIsDroppedOnTickShutdownTimeOutPlusTwo()
     {
         Registry.SetValue(Settings, "ShutdownTimeOut", "2");
