@@ -80,6 +80,14 @@ public class ZalraRexTests : IDisposable
         Assert.True(Running("PPReadTimer"));
     }
 
+    /// <summary>The host's request PROTOCOL_OFFLINE with the given data, read on one tick.</summary>
+    void Request(String Data)
+    {
+        Registry.SetValue(Input, "SProtocolName", "PROTOCOL_OFFLINE");
+        Registry.SetValue(Input, "SProtData", Data);
+        Tick("PPReadTimer");
+    }
+
     [Fact]
     public void MainRunsTheFormAndReportsWhatItThrows()
     {
@@ -130,14 +138,11 @@ public class ZalraRexTests : IDisposable
     public void OnlyOfflineInitMarksThePanelBusy()
     {
         Polling();
-        Registry.SetValue(Input, "SProtocolName", "PROTOCOL_OFFLINE");
-        Registry.SetValue(Input, "SProtData", "CANCEL");
-        Tick("PPReadTimer");
+        Request("CANCEL");
         Assert.Equal("FALSE", Registry.GetValue(Panel, "IsCSCPP", null));
         Assert.True(Running("PPReadTimer"));
 
-        Registry.SetValue(Input, "SProtData", "INIT");
-        Tick("PPReadTimer");
+        Request("INIT");
         Assert.Equal("TRUE", Registry.GetValue(Panel, "IsCSCPP", null));
         Assert.False(Running("PPReadTimer"));
         Assert.True(Running("RegReadTimer"));
@@ -147,9 +152,7 @@ public class ZalraRexTests : IDisposable
     public void PanelAnswerLeavesCancelLineForTheHost()
     {
         Polling();
-        Registry.SetValue(Input, "SProtocolName", "PROTOCOL_OFFLINE");
-        Registry.SetValue(Input, "SProtData", "INIT");
-        Tick("PPReadTimer");
+        Request("INIT");
         Registry.SetValue(Panel, "IsCSCPP", "FALSE");
         Tick("RegReadTimer");
 
@@ -165,10 +168,8 @@ public class ZalraRexTests : IDisposable
     {
         Registry.SetValue(Settings, "ShutdownTimeOut", "2");
         Polling();
-        Registry.SetValue(Input, "SProtocolName", "PROTOCOL_OFFLINE");
-        Registry.SetValue(Input, "SProtData", "INIT");
         Registry.SetValue(Output, "SerialWriteToHWLine", "PROTOCOL_OFFLINE DATA");
-        Tick("PPReadTimer");
+        Request("INIT");
 
         Tick("RegReadTimer", 3);
         Assert.Equal("INIT", Registry.GetValue(Input, "SProtData", null));
