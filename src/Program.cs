@@ -17,7 +17,13 @@ namespace ZalraRex
             String OBVIREXSysDirectory = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA", true).GetValue("OBVIREX_SYS_DIRECTORY").ToString();
             try
             {
-                Application.Run(new ZalraRex(OBVIREXSysDirectory));
+                ZalraRex MainForm = new ZalraRex(OBVIREXSysDirectory);
+                // A failure in the constructor has already been reported by ErrorThrow, which
+                // closed the form: running it would only throw and report again.
+                if (!MainForm.IsDisposed)
+                {
+                    Application.Run(MainForm);
+                }
             }
             catch(Exception MainExc)
             {

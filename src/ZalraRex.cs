@@ -124,10 +124,12 @@ namespace ZalraRex
         {
             RegistryKey obj1 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\OUTPUT", true);
             obj1.SetValue("SerialWriteToHWLine", "");
+            obj1.Close();
 
             RegistryKey obj2 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\INPUT", true);
             obj2.SetValue("SProtocolName", "");
             obj2.SetValue("SProtData", "");
+            obj2.Close();
         }
 
         /// <summary>
@@ -146,6 +148,7 @@ namespace ZalraRex
 
                 RegistryKey obj2 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\OUTPUT", true);
                 obj2.SetValue("SerialWriteToHWLine", SProtocolName+" CANCEL");
+                obj2.Close();
                 PPReadTimer.Start();
             }
             else
@@ -157,6 +160,7 @@ namespace ZalraRex
                 {
                     RegistryKey ValToReadSDTime = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Settings\\Настройки электропитания");
                     Int32 ShutdownTime = Convert.ToInt32(ValToReadSDTime.GetValue("ShutdownTimeOut").ToString());
+                    ValToReadSDTime.Close();
                     if (ICheckTimeout > ShutdownTime + 1)
                     {
                         ICheckTimeout = 0;
@@ -173,6 +177,7 @@ namespace ZalraRex
                     PPReadTimer.Start();
                 }
             }
+            obj1.Close();
         }
 
         /// <summary>
@@ -184,11 +189,13 @@ namespace ZalraRex
             RegistryKey obj1 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\INPUT");
             SProtocolName = obj1.GetValue("SProtocolName").ToString();
             SProtData = obj1.GetValue("SProtData").ToString();
+            obj1.Close();
 
             if (SProtocolName == "PROTOCOL_OFFLINE" && SProtData == "INIT")
             {
                 RegistryKey obj2 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\SCP - Obvirex's Control Panel_Data", true);
                 obj2.SetValue("IsCSCPP", "TRUE");
+                obj2.Close();
                 PPReadTimer.Stop();
                 RegReadTimer.Start();
             }

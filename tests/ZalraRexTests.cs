@@ -89,14 +89,12 @@ public class ZalraRexTests : IDisposable
     }
 
     [Fact]
-    public void MainRunsTheFormAndReportsWhatItThrows()
+    public void MainKeepsTheConstructorsReportAndDoesNotRunTheClosedForm()
     {
         Host("NoSuchHost");
         Assembly.GetAssembly(typeof(ZalraRex.ZalraRex)).EntryPoint.Invoke(null, null);
 
-        String[] Lines = File.ReadAllLines(DataFile);
-        Assert.Equal("OBVIREX_INIT_SPHOST_FAILURE", Lines[0]);
-        Assert.Contains("disposed", Lines[1]);
+        Assert.Equal(new[] { "BRILAVIO_ASPHOST_INIT_FAILURE", "0x0ssphf404" }, File.ReadAllLines(DataFile));
     }
 
     [Fact]
