@@ -89,8 +89,8 @@ namespace ZalraRex
         /// </summary>
         private void ProcessCheckTimer_Tick(object sender, EventArgs e)
         {
-            var ERPList = Process.GetProcesses(".").OrderBy(proc => proc.Id);
-            if (ERPList.Count(p => p.ProcessName.Contains(ASPHostPName.Replace(".exe", ""))) > 0)
+            var ProcessList = Process.GetProcesses(".").OrderBy(proc => proc.Id);
+            if (ProcessList.Count(p => p.ProcessName.Contains(ASPHostPName.Replace(".exe", ""))) > 0)
             {
                 ProcessCheckTimer.Stop();
                 ICheckProcessTimeout = 0;
@@ -122,14 +122,14 @@ namespace ZalraRex
         /// </summary>
         private void RegistryFree()
         {
-            RegistryKey obj1 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\OUTPUT", true);
-            obj1.SetValue("SerialWriteToHWLine", "");
-            obj1.Close();
+            RegistryKey OutputKey = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\OUTPUT", true);
+            OutputKey.SetValue("SerialWriteToHWLine", "");
+            OutputKey.Close();
 
-            RegistryKey obj2 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\INPUT", true);
-            obj2.SetValue("SProtocolName", "");
-            obj2.SetValue("SProtData", "");
-            obj2.Close();
+            RegistryKey InputKey = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\INPUT", true);
+            InputKey.SetValue("SProtocolName", "");
+            InputKey.SetValue("SProtData", "");
+            InputKey.Close();
         }
 
         /// <summary>
@@ -138,17 +138,17 @@ namespace ZalraRex
         /// </summary>
         private void RegReadTimer_Tick(object sender, EventArgs e)
         {
-            RegistryKey obj1 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\SCP - Obvirex's Control Panel_Data");
-            if(obj1.GetValue("IsCSCPP").ToString() == "FALSE")
+            RegistryKey PanelKey = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\SCP - Obvirex's Control Panel_Data");
+            if(PanelKey.GetValue("IsCSCPP").ToString() == "FALSE")
             {
                 RegReadTimer.Stop();
                 ICheckTimeout = 0;
 
                 RegistryFree();
 
-                RegistryKey obj2 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\OUTPUT", true);
-                obj2.SetValue("SerialWriteToHWLine", SProtocolName+" CANCEL");
-                obj2.Close();
+                RegistryKey OutputKey = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\OUTPUT", true);
+                OutputKey.SetValue("SerialWriteToHWLine", SProtocolName+" CANCEL");
+                OutputKey.Close();
                 PPReadTimer.Start();
             }
             else
@@ -177,7 +177,7 @@ namespace ZalraRex
                     PPReadTimer.Start();
                 }
             }
-            obj1.Close();
+            PanelKey.Close();
         }
 
         /// <summary>
@@ -186,16 +186,16 @@ namespace ZalraRex
         /// </summary>
         private void PPReadTimer_Tick(object sender, EventArgs e)
         {
-            RegistryKey obj1 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\INPUT");
-            SProtocolName = obj1.GetValue("SProtocolName").ToString();
-            SProtData = obj1.GetValue("SProtData").ToString();
-            obj1.Close();
+            RegistryKey InputKey = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\ARSTSerialPortHost_Data\\INPUT");
+            SProtocolName = InputKey.GetValue("SProtocolName").ToString();
+            SProtData = InputKey.GetValue("SProtData").ToString();
+            InputKey.Close();
 
             if (SProtocolName == "PROTOCOL_OFFLINE" && SProtData == "INIT")
             {
-                RegistryKey obj2 = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\SCP - Obvirex's Control Panel_Data", true);
-                obj2.SetValue("IsCSCPP", "TRUE");
-                obj2.Close();
+                RegistryKey PanelKey = Registry.CurrentUser.OpenSubKey("OBVIREX_SYSTEM_DATA\\OBVIREX_Dyn_Data\\SCP - Obvirex's Control Panel_Data", true);
+                PanelKey.SetValue("IsCSCPP", "TRUE");
+                PanelKey.Close();
                 PPReadTimer.Stop();
                 RegReadTimer.Start();
             }
