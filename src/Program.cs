@@ -27,9 +27,8 @@ namespace ZalraRex
             }
             catch(Exception MainExc)
             {
-                // Here the lines are written in the opposite order to ErrorThrow: the fixed
-                // failure code comes first, then the message.
-                System.IO.File.WriteAllLines(OBVIREXSysDirectory + "\\BRILAVIO32\\Data.txt", new String[] { "OBVIREX_INIT_SPHOST_FAILURE", MainExc.Message.ToString() });
+                // As in ErrorThrow, the fixed failure code comes first, then the message.
+                System.IO.File.WriteAllLines(OBVIREXSysDirectory + "\\BRILAVIO32\\Data.txt", new String[] { "OBVIREX_INIT_SPHOST_FAILURE", MainExc.Message });
                 Process ETProcess = new Process();
                 ETProcess.StartInfo.FileName = OBVIREXSysDirectory + "\\BRILAVIO32\\ErrorThrower.exe";
                 ETProcess.StartInfo.WorkingDirectory = OBVIREXSysDirectory + "\\BRILAVIO32\\";

@@ -70,12 +70,12 @@ namespace ZalraRex
         }
 
         /// <summary>
-        /// Writes the description and code to Data.txt in that order, launches ErrorThrower.exe to
-        /// show them, then closes this form, which ends the application loop.
+        /// Writes the failure code and the message to Data.txt in that order, launches ErrorThrower.exe
+        /// to show them, then closes this form, which ends the application loop.
         /// </summary>
-        private void ErrorThrow(String code, String description)
+        private void ErrorThrow(String message, String code)
         {
-            System.IO.File.WriteAllLines(OBVIREXSysDirectory + "\\BRILAVIO32\\Data.txt", new String[] { description, code });
+            System.IO.File.WriteAllLines(OBVIREXSysDirectory + "\\BRILAVIO32\\Data.txt", new String[] { code, message });
             Process ETProcess = new Process();
             ETProcess.StartInfo.FileName = OBVIREXSysDirectory + "\\BRILAVIO32\\ErrorThrower.exe";
             ETProcess.StartInfo.WorkingDirectory = OBVIREXSysDirectory + "\\BRILAVIO32\\";
