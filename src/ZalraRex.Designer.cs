@@ -8,7 +8,7 @@ namespace ZalraRex
     {
         #region Variables deklaration
         /// <summary>
-        /// Частицы дизайнера.
+        /// Обязательная переменная конструктора.
         /// </summary>
         IContainer components = null;
         /// <summary>
